@@ -130,8 +130,8 @@ public class SensitivityAnalyzer
                 var (modIc, modFc) = modifier(project, generalData, investmentCosts, fullCosts, m);
                 return CalcNpv(project, generalData, modIc, modFc);
             },
-            lowerBound: 0.1m,
-            upperBound: 10.0m);
+            low: 0.1m,
+            high: 10.0m);
 
         if (breakEvenMultiplier == null) return null;
 
