@@ -7,6 +7,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Subsoilnomics.Enums;
 using Subsoilnomics.Models.Input;
+using Subsoilnomics.UI.Helpers;
 using Subsoilnomics.UI.Services;
 using Subsoilnomics.UI.ViewModels;
 
@@ -66,9 +67,9 @@ namespace Subsoilnomics.UI.ViewModels
 
         public Asset Asset => _asset;
 
-        public bool IsLinear => AssetTypeIndex == (int)AssetType.LinearDepreciation;
+        public bool IsLinear => AssetTypeIndex == (int)AssetType.Linear;
 
-        public bool IsRate => AssetTypeIndex == (int)AssetType.RateDepreciation;
+        public bool IsRate => AssetTypeIndex == (int)AssetType.Rate;
 
         public bool IsNonProduction => AssetTypeIndex == (int)AssetType.NonProduction;
 

@@ -62,7 +62,7 @@ namespace Subsoilnomics.UI.ViewModels
 
             // The edit dialog gets the copy from Assets, and its result is ignored. Changes reach
             // the caller's collection only through Save.
-            var editDialog = new AssetEditDialog(asset, _generalData);
+            var editDialog = new AssetEditDialog(asset, _generalData, isNewAsset: false);
             await editDialog.ShowDialog(_ownerWindow);
         }
 

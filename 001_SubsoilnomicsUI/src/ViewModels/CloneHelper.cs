@@ -1,6 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Subsoilnomics.UI.Converters;
+using Subsoilnomics.Converters;
 
 namespace Subsoilnomics.UI.ViewModels;
 
@@ -18,8 +18,8 @@ public static class CloneHelper
         Converters =
         {
             new JsonStringEnumConverter(),
-            new TwoDimensionalArrayConverter<decimal>(),
-            new TwoDimensionalArrayConverter<string>()
+            new MultidimensionalArrayConverter<decimal>(),
+            new MultidimensionalArrayConverter<string>()
         }
     };
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Subsoilnomics.Models.Input;
+using Subsoilnomics.UI.Helpers;
 using Subsoilnomics.UI.Services;
 using Avalonia.Controls;
 using System.Threading.Tasks;

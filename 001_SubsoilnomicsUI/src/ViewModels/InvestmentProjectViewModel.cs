@@ -2,6 +2,7 @@ using Avalonia.Controls;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Subsoilnomics.Models.Input;
+using Subsoilnomics.UI.Helpers;
 using Subsoilnomics.UI.Services;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,7 @@ using Subsoilnomics.Models.Output;
 using Subsoilnomics.Providers;
 using Subsoilnomics.UI.Views;
 using Subsoilnomics.Services;
-using Subsoilnomics.UI.Converters;
+using Subsoilnomics.Converters;
 using Subsoilnomics.UI.ViewModels.Navigation;
 using Avalonia;
 using Avalonia.Controls;
@@ -55,8 +55,8 @@ public partial class MainWindowViewModel : ViewModelBase
         Converters =
         {
             new JsonStringEnumConverter(),
-            new TwoDimensionalArrayConverter<decimal>(),
-            new TwoDimensionalArrayConverter<string>()
+            new MultidimensionalArrayConverter<decimal>(),
+            new MultidimensionalArrayConverter<string>()
         }
     };
 

@@ -43,10 +43,10 @@ public class ProjectViewModel : ViewModelBase
         // Any evaluation value not listed maps to "Не определено".
         Evaluation = result.Evaluation switch
         {
-            Enums.EvaluationResult.Efficient => "Эффективен",
-            Enums.EvaluationResult.LessEfficient => "Менее эффективен",
-            Enums.EvaluationResult.AtRisk => "На границе рентабельности",
-            Enums.EvaluationResult.Inefficient => "Неэффективен",
+            Enums.EvaluationResult.Effective => "Эффективен",
+            Enums.EvaluationResult.LessEffective => "Менее эффективен",
+            Enums.EvaluationResult.BreakEven => "На границе рентабельности",
+            Enums.EvaluationResult.Ineffective => "Неэффективен",
             _ => "Не определено"
         };
 

@@ -83,7 +83,7 @@ namespace Subsoilnomics.UI.ViewModels
                 {
                     EvaluationResult.Effective      => "Эффективен",
                     EvaluationResult.LessEffective  => "Менее эффективен",
-                    EvaluationResult.AtBreakEven    => "На границе рентабельности",
+                    EvaluationResult.BreakEven      => "На границе рентабельности",
                     EvaluationResult.Ineffective    => "Неэффективен",
                     _                               => "Не определено"
                 };

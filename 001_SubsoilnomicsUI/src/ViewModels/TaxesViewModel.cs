@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Avalonia.Controls;
 using CommunityToolkit.Mvvm.Input;
 using Subsoilnomics.Models.Input;
+using Subsoilnomics.UI.Helpers;
 
 namespace Subsoilnomics.UI.ViewModels;
 

@@ -33,7 +33,7 @@ public partial class ResultsDialog : Window
         InitializeComponent();
         DataContext = new ResultsViewModel(
             result,
-            closeAction: () => Close()
+            closeDialog: () => Close()
         );
     }
 
@@ -545,7 +545,7 @@ public partial class ResultsDialog : Window
     {
         // These are flags for row styling in DataGrid_LoadingRow, so they are never shown as
         // columns.
-        if (e.PropertyName == nameof(TaxResult.IsSectionHeader) ||
+        if (e.PropertyName == nameof(TransportTaxRow.IsSectionHeader) ||
             e.PropertyName == "IsSummaryRow")
         {
             e.Cancel = true;
@@ -567,11 +567,11 @@ public partial class ResultsDialog : Window
 
         switch (e.PropertyName)
         {
-            case nameof(TeepResultTable.Npv):
-            case nameof(TeepResultTable.ChangePercent):
-            case nameof(TeepResultTable.CapacityReductionPercent):
-            case nameof(TeepResultTable.ProductionCapacity):
-            case nameof(TaxResult.TaxAmount):
+            case nameof(SensitivityPoint.Npv):
+            case nameof(SensitivityPoint.ChangePercent):
+            case nameof(MinCapacityPoint.CapacityReductionPercent):
+            case nameof(MinCapacityPoint.ProductionCapacity):
+            case nameof(TransportTaxRow.TaxAmount):
             case nameof(InvestmentCostsRow.BalanceValue):
             case nameof(InvestmentCostsRow.Total):
                 // The header is left empty here and set by the second switch below. A property
@@ -588,13 +588,13 @@ public partial class ResultsDialog : Window
             case nameof(BudgetEfficiencyRow.RegionalAmount):
             case nameof(BudgetEfficiencyRow.FederalPercent):
             case nameof(BudgetEfficiencyRow.LocalAmount):
-            case nameof(TaxResult.TotalAmount):
+            case nameof(BudgetEfficiencyRow.TotalAmount):
             case nameof(BudgetEfficiencyRow.RegionalPercent):
             case nameof(BudgetEfficiencyRow.LocalPercent):
-            case nameof(TaxResult.CadastralValue):
-            case nameof(TaxResult.TaxRate):
-            case nameof(TaxResult.EnginePower):
-            case nameof(TaxResult.Quantity):
+            case nameof(LandTaxRow.CadastralValue):
+            case nameof(TransportTaxRow.TaxRate):
+            case nameof(TransportTaxRow.EnginePower):
+            case nameof(TransportTaxRow.Quantity):
                 e.Column = CreateRightAlignedColumn(
                     string.Empty,
                     e.PropertyName,
@@ -606,88 +606,88 @@ public partial class ResultsDialog : Window
         // Properties not listed keep the header that was generated from the property name.
         switch (e.PropertyName)
         {
-            case nameof(TaxResult.Number):
+            case nameof(TransportTaxRow.Number):
                 e.Column.Header = "№";
                 break;
-            case nameof(TaxResult.Name):
+            case nameof(InvestmentCostsRow.Name):
                 e.Column.Header = "Наименование";
                 break;
-            case nameof(TaxResult.TaxName):
+            case nameof(BudgetEfficiencyRow.TaxName):
                 e.Column.Header = "Наименование налога";
                 break;
-            case nameof(TaxResult.Indicator):
+            case nameof(EfficiencyIndicatorRow.Indicator):
                 e.Column.Header = "Показатель";
                 break;
-            case nameof(TaxResult.Value):
+            case nameof(EfficiencyIndicatorRow.Value):
                 e.Column.Header = "Значение";
                 break;
-            case nameof(TaxResult.AssetName):
+            case nameof(TransportTaxRow.AssetName):
                 e.Column.Header = "Техника";
                 break;
-            case nameof(TaxResult.EnginePower):
+            case nameof(TransportTaxRow.EnginePower):
                 e.Column.Header = "Мощность двигателя, л.с.";
                 break;
-            case nameof(TaxResult.CadastralNumber):
+            case nameof(LandTaxRow.CadastralNumber):
                 e.Column.Header = "Кадастровый номер";
                 break;
-            case nameof(TaxResult.CadastralValue):
+            case nameof(LandTaxRow.CadastralValue):
                 e.Column.Header = $"Кадастровая стоимость, {costUnit}";
                 break;
-            case nameof(TaxResult.TaxRate):
+            case nameof(TransportTaxRow.TaxRate):
                 e.Column.Header = "Ставка налога";
                 break;
-            case nameof(TaxResult.Quantity):
+            case nameof(TransportTaxRow.Quantity):
                 e.Column.Header = "Кол-во, шт.";
                 break;
-            case nameof(TaxResult.TaxAmount):
+            case nameof(TransportTaxRow.TaxAmount):
                 e.Column.Header = $"Сумма налога, {costUnit}";
                 break;
-            case nameof(TaxResult.FederalPercent):
+            case nameof(BudgetEfficiencyRow.FederalPercent):
                 e.Column.Header = "ФБ, %";
                 break;
-            case nameof(TaxResult.FederalAmount):
+            case nameof(BudgetEfficiencyRow.FederalAmount):
                 e.Column.Header = $"ФБ, {costUnit}";
                 break;
-            case nameof(TaxResult.RegionalPercent):
+            case nameof(BudgetEfficiencyRow.RegionalPercent):
                 e.Column.Header = "РБ, %";
                 break;
-            case nameof(TaxResult.RegionalAmount):
+            case nameof(BudgetEfficiencyRow.RegionalAmount):
                 e.Column.Header = $"РБ, {costUnit}";
                 break;
-            case nameof(TaxResult.LocalPercent):
+            case nameof(BudgetEfficiencyRow.LocalPercent):
                 e.Column.Header = "МБ, %";
                 break;
-            case nameof(TaxResult.LocalAmount):
+            case nameof(BudgetEfficiencyRow.LocalAmount):
                 e.Column.Header = $"МБ, {costUnit}";
                 break;
-            case nameof(TaxResult.TotalAmount):
+            case nameof(BudgetEfficiencyRow.TotalAmount):
                 e.Column.Header = $"Всего, {costUnit}";
                 break;
-            case nameof(TeepResultTable.IndicatorName):
+            case nameof(SensitivityPoint.IndicatorName):
                 e.Column.Header = "Наименование показателя";
                 break;
-            case nameof(TeepResultTable.ChangePercent):
+            case nameof(SensitivityPoint.ChangePercent):
                 e.Column.Header = "Изменение показателя";
                 break;
-            case nameof(TeepResultTable.CapacityReductionPercent):
+            case nameof(MinCapacityPoint.CapacityReductionPercent):
                 e.Column.Header = "Изменение мощности, %";
                 break;
-            case nameof(TeepResultTable.ProductionCapacity):
+            case nameof(MinCapacityPoint.ProductionCapacity):
                 e.Column.Header = $"Произв. мощность, {extractionUnit}";
                 break;
-            case nameof(TeepResultTable.Npv):
+            case nameof(SensitivityPoint.Npv):
                 e.Column.Header = $"ЧДД, {costUnit}";
                 break;
-            case nameof(TeepResultTable.TaxObjectType):
+            case nameof(TaxInterval.TaxObjectType):
                 e.Column.Header = "Тип объекта налогообложения";
                 break;
-            case nameof(TeepResultTable.MinValue):
+            case nameof(TaxInterval.MinValue):
                 e.Column.Header = "Начало интервала";
                 break;
-            case nameof(TeepResultTable.MaxValue):
+            case nameof(TaxInterval.MaxValue):
                 e.Column.Header = "Конец интервала";
                 break;
-            case nameof(TeepResultTable.Rate):
+            case nameof(TaxInterval.Rate):
                 e.Column.Header = "Ставка налога";
                 break;
         }

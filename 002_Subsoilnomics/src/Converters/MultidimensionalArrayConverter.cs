@@ -7,7 +7,7 @@ namespace Subsoilnomics.Converters;
 /// Кастомный конвертер для сериализации/десериализации двумерных массивов T[,].
 /// Стандартный System.Text.Json не поддерживает многомерные массивы напрямую.
 /// </summary>
-internal class MultidimensionalArrayConverter<T> : JsonConverter<T[,]>
+public class MultidimensionalArrayConverter<T> : JsonConverter<T[,]>
 {
     /// <summary>
     /// Reads a JSON array of arrays into a rectangular array.
