@@ -159,15 +159,15 @@ namespace Subsoilnomics.UI.ViewModels
                     await ShowErrorDialog(usefulError!);
                     return;
                 }
-            }
 
-            // Валидация ResidualCost
-            var (residualValid, residualError) = ValidationHelper.ValidateDecimal(
-                ResidualCost, "Остаточная стоимость", required: true);
-            if (!residualValid)
-            {
-                await ShowErrorDialog(residualError!);
-                return;
+                // Валидация ResidualCost
+                var (residualValid, residualError) = ValidationHelper.ValidateDecimal(
+                    ResidualCost, "Остаточная стоимость", required: true);
+                if (!residualValid)
+                {
+                    await ShowErrorDialog(residualError!);
+                    return;
+                }
             }
 
             // Валидация TaxBaseValue (для всех типов активов)

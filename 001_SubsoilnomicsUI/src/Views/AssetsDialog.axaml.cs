@@ -14,7 +14,7 @@ namespace Subsoilnomics.UI.Views
         public AssetsDialog(GeneralData generalData, ObservableCollection<Asset> assets, Window owner)
         {
             InitializeComponent();
-            DataContext = new AssetsViewModel(generalData, assets, owner, result =>
+            DataContext = new AssetsViewModel(generalData, assets, this, result =>
             {
                 // Close(result) ends the dialog with that result.
                 Close(result);

@@ -9,14 +9,15 @@ namespace Subsoilnomics.UI.Views;
 public partial class ProductsDialog : Window
 {
     /// <summary>
-    /// Dialog over the caller's product collection; the view model receives it with the owner
-    /// window, and the dialog closes with whatever result the view model passes.
+    /// Dialog over the caller's product collection; the view model receives it with this dialog
+    /// as the owner of its nested windows, and the dialog closes with whatever result the view
+    /// model passes.
     /// </summary>
     public ProductsDialog(ObservableCollection<ProductType> products, Window owner)
     {
         InitializeComponent();
         // The callback lets the view model close this window and return its result to the caller.
-        DataContext = new ProductsViewModel(products, owner, result => Close(result), new DialogService());
+        DataContext = new ProductsViewModel(products, this, result => Close(result), new DialogService());
     }
 
     // Для XAML Previewer

@@ -14,7 +14,7 @@ public partial class TaxesDialog : Window
     public TaxesDialog(ObservableCollection<Subsoilnomics.Models.Input.Tax> taxes, Window owner)
     {
         InitializeComponent();
-        DataContext = new TaxesViewModel(taxes, owner, result => Close(result), new DialogService());
+        DataContext = new TaxesViewModel(taxes, this, result => Close(result), new DialogService());
         // Only after Loaded do selection changes count as user edits.
         Loaded += (s, e) => _isInitializing = false;
     }
