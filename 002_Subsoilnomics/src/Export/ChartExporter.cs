@@ -24,10 +24,10 @@ public class ChartExporter
             return [];
 
         int firstYear = project.GeneralData.FirstYear;
-        // Year i of the row maps to FirstYear + i, e.g. FirstYear 2025 with 11 values gives
-        // 2025..2035.
+        // Year index 0 is the year before FirstYear, as in the tables: FirstYear 2025 with 11
+        // values gives 2024..2034.
         var years = Enumerable.Range(0, npvRow.YearValues.Length)
-            .Select(y => (double)(firstYear + y)).ToArray();
+            .Select(y => (double)(firstYear - 1 + y)).ToArray();
         var values = npvRow.YearValues.Select(v => (double)v).ToArray();
 
         var plot = new Plot();
