@@ -106,8 +106,8 @@ public partial class ResultsDialog : Window
                 break;
 
             case DataGridType.Teep:
-                // One value column is added per project, in ProjectResults order. Row Values must
-                // follow that same order, because column i binds to Values[i].
+                // One value column is added per project, ranked by NPV as the rows' Values are,
+                // because column i binds to Values[i].
                 GenerateTeepColumns(grid, vm.CalculationResult);
                 break;
         }
@@ -529,9 +529,11 @@ public partial class ResultsDialog : Window
             Width = DataGridLength.Auto
         });
 
-        for (int i = 0; i < result.ProjectResults.Count; i++)
+        // Headed in the ranking ResultsViewModel gives the rows' Values: highest NPV first.
+        var ranked = result.ProjectResults.OrderByDescending(p => p.EfficiencyIndicators.Npv).ToList();
+        for (int i = 0; i < ranked.Count; i++)
         {
-            string header = result.ProjectResults[i].ProjectName;
+            string header = ranked[i].ProjectName;
 
             grid.Columns.Add(CreateRightAlignedColumn(
                 header,
