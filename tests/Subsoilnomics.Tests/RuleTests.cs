@@ -84,4 +84,20 @@ public class RuleTests
 
         Assert.Null(solver.Solve(m => m + 1m, 0.1m, 10m));
     }
+
+    [Fact]
+    public void ALinearAssetIsRenewedFromTheInvestmentProgramUpToTheLastYear()
+    {
+        var data = CalculationTests.LoadDocument();
+        // 13 000 000 residual less 2 500 000 a year reaches renewal in the fifth (last) year.
+        ((LinearDepreciationAsset)data.AllAssets[0]).ResidualCost = 6500000;
+        data.AllAssets.Add(new LinearDepreciationAsset { Name = "Новый самосвал", Quantity = 2, InitialCost = 7000000, UsefulLife = 4 });
+        var calculator = new InvestmentCostsCalculator();
+
+        var byOwnCost = calculator.Calculate(data.Projects[0], data);
+        data.Projects[0].InvestmentProgram = new[,] { { "", "", "", "", "Новый самосвал" } };
+        var byProgram = calculator.Calculate(data.Projects[0], data);
+
+        Assert.Equal(byOwnCost.LinearResidualByYear[5] + 4000000m, byProgram.LinearResidualByYear[5]);
+    }
 }

@@ -76,9 +76,7 @@ public class InvestmentCostsCalculator
                 {
                     bool invested = false;
                     // Rows of the investment program are indexed by asset and columns by year - 1.
-                    // The year bound is compared against y rather than y - 1, so the last horizon
-                    // year is never read from the program.
-                    if (project.InvestmentProgram != null && a < project.InvestmentProgram.GetLength(0) && y < project.InvestmentProgram.GetLength(1))
+                    if (project.InvestmentProgram != null && a < project.InvestmentProgram.GetLength(0) && y - 1 < project.InvestmentProgram.GetLength(1))
                     {
                         string assetName = project.InvestmentProgram[a, y - 1];
                         if (!string.IsNullOrEmpty(assetName))
