@@ -69,12 +69,10 @@ public partial class InvestmentProjectNode : NavigationNode
         : base($"project:{project.Id}", project.Name, Symbol.Briefcase)
     {
         Project = project;
-        GeneralData = generalData;
         Project.PropertyChanged += OnProjectChanged;
     }
 
     public InvestmentProject Project { get; }
-    public GeneralData GeneralData { get; }
     public Action<InvestmentProject>? RemoveProjectAction { get; set; }
 
     [RelayCommand]
