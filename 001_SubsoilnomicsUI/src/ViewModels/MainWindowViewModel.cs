@@ -490,7 +490,8 @@ public partial class MainWindowViewModel : ViewModelBase
     {
         if (_ownerWindow is null || project is null) return;
         var dlg = new InvestmentProjectDialog(project, GeneralData);
-        await dlg.ShowDialog<bool>(_ownerWindow);
+        // Save refills the project's plain asset lists in place, so the section is redrawn here.
+        if (await dlg.ShowDialog<bool>(_ownerWindow)) BuildTree();
     }
     /// <summary>
     /// Добавление нового ИП. В демо-версии проверяет лимит — максимум 1 проект.

@@ -1,6 +1,7 @@
 using System.Reflection;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using Subsoilnomics.Models.Input;
 using Subsoilnomics.Providers;
@@ -18,6 +19,7 @@ public class ProjectAndResultsTests
         var (window, vm) = StartMainWindow();
         vm.GeneralData = CalculationTests.LoadDocument();
         vm.GeneralData.AllAssets.Add(new LinearDepreciationAsset { Name = "Экскаватор", Quantity = 1, InitialCost = 9000000, UsefulLife = 5 });
+        vm.SelectedNode = vm.TreeNodes[0].Children[4].Children[0];
         vm.EditProjectCommand.Execute(vm.GeneralData.Projects[0]);
         var dialog = OwnedDialog<InvestmentProjectDialog>(window);
         return (window, vm, dialog, (InvestmentProjectViewModel)dialog.DataContext!);
@@ -26,7 +28,7 @@ public class ProjectAndResultsTests
     [AvaloniaFact]
     public void ProjectSaveWritesCalendarsAssetsAndInvestmentProgram()
     {
-        var (_, vm, dialog, edit) = EditProject();
+        var (window, vm, dialog, edit) = EditProject();
         var project = vm.GeneralData.Projects[0];
         Assert.Equal([2025, 2026, 2027, 2028, 2029], edit.ExtractionYears.Select(y => y.Year));
 
@@ -51,6 +53,8 @@ public class ProjectAndResultsTests
         Assert.Equal((2, 5), (project.InvestmentProgram.GetLength(0), project.InvestmentProgram.GetLength(1)));
         Assert.Equal("Экскаватор", project.InvestmentProgram[1, 3]);
         Assert.Equal("Карьер", vm.TreeNodes[0].Children[4].Children[0].DisplayName);
+        var assetCounts = window.GetLogicalDescendants().OfType<TextBox>().Select(t => t.Text).Where(t => t?.EndsWith(" шт.") == true);
+        Assert.Equal(["1 шт.", "2 шт.", "0 шт."], assetCounts);
     }
 
     [AvaloniaFact]
