@@ -108,7 +108,7 @@ public partial class ResultsDialog : Window
             case DataGridType.Teep:
                 // One value column is added per project, ranked by NPV as the rows' Values are,
                 // because column i binds to Values[i].
-                GenerateTeepColumns(grid, vm.CalculationResult);
+                GenerateTeepColumns(grid, vm.TeepTable[0].Values);
                 break;
         }
     }
@@ -504,7 +504,7 @@ public partial class ResultsDialog : Window
         return column;
     }
 
-    private static void GenerateTeepColumns(DataGrid grid, CalculationResult result)
+    private static void GenerateTeepColumns(DataGrid grid, List<string> projectNames)
     {
         grid.Columns.Clear();
 
@@ -529,11 +529,10 @@ public partial class ResultsDialog : Window
             Width = DataGridLength.Auto
         });
 
-        // Headed in the ranking ResultsViewModel gives the rows' Values: highest NPV first.
-        var ranked = result.ProjectResults.OrderByDescending(p => p.EfficiencyIndicators.Npv).ToList();
-        for (int i = 0; i < ranked.Count; i++)
+        // The first row holds the project names in the order of every row's Values.
+        for (int i = 0; i < projectNames.Count; i++)
         {
-            string header = ranked[i].ProjectName;
+            string header = projectNames[i];
 
             grid.Columns.Add(CreateRightAlignedColumn(
                 header,

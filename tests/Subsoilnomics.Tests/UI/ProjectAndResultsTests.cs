@@ -112,9 +112,10 @@ public class ProjectAndResultsTests
         Assert.Equal(project.BudgetEfficiencyTable.SkipLast(1).Sum(r => r.TotalAmount), total.TotalAmount);
 
         // The ТЭП grid's headers follow the same ranking as the values under them.
-        var grid = new DataGrid();
-        typeof(ResultsDialog).GetMethod("GenerateTeepColumns", BindingFlags.NonPublic | BindingFlags.Static)!
-            .Invoke(null, [grid, result]);
+        var dialog = new ResultsDialog(result);
+        var grid = new DataGrid { Tag = DataGridType.Teep, DataContext = ((ResultsViewModel)dialog.DataContext!).Projects[0] };
+        typeof(ResultsDialog).GetMethod("DataGrid_Loaded", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .Invoke(dialog, [grid, new Avalonia.Interactivity.RoutedEventArgs()]);
         Assert.Equal(["ИП 1", "ИП слабый"], grid.Columns.Skip(3).Select(c => c.Header));
     }
 
