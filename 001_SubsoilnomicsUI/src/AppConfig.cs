@@ -29,7 +29,15 @@ public static class AppConfig
         // Создаем дефолтный файл если его нет
         if (!File.Exists(settingsPath))
         {
-            CreateDefaultConfig(settingsPath);
+            // A folder the user cannot write to keeps the defaults below instead of stopping the
+            // start.
+            try
+            {
+                CreateDefaultConfig(settingsPath);
+            }
+            catch (Exception e) when (e is IOException or UnauthorizedAccessException)
+            {
+            }
         }
 
         // Загружаем конфигурацию из рабочей папки

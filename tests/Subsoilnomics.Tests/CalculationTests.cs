@@ -69,6 +69,18 @@ public class CalculationTests
         }
         File.Delete(path);
 
+        // Brackets and a colon are not allowed in a sheet name, and a long name is cut so each
+        // sheet keeps its own suffix.
+        var data = LoadDocument();
+        data.Projects[0].Name = "Карьер [вариант 2]: Северный участок";
+        new XlsxExporter().Export(new CalculationService(new UiInputDataProvider(data)).Calculate(), path, isDemoMode: false);
+        using (var workbook = new XLWorkbook(path))
+        {
+            Assert.Equal(12, workbook.Worksheets.Select(s => s.Name).Distinct().Count());
+            Assert.Equal("Карьер _вариант 2__ Сев_ИнвестЗ", workbook.Worksheet(1).Name);
+        }
+        File.Delete(path);
+
         var charts = new ChartExporter().GenerateAll(result.ProjectResults[0], isDemoMode: true);
         Assert.Equal(["ИП 1_НакопленныйЧДД.png", "ИП 1_Чувствительность.png"], charts.Keys.Order());
         Assert.All(charts.Values, png => Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, png[..4]));

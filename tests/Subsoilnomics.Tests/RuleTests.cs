@@ -99,5 +99,18 @@ public class RuleTests
         var byProgram = calculator.Calculate(data.Projects[0], data);
 
         Assert.Equal(byOwnCost.LinearResidualByYear[5] + 4000000m, byProgram.LinearResidualByYear[5]);
+
+        // Renewed in year 3 at 14 000 000, the trucks lose a quarter of that in every later year.
+        ((LinearDepreciationAsset)data.AllAssets[0]).ResidualCost = 4000000;
+        data.Projects[0].InvestmentProgram = new[,] { { "", "", "Новый самосвал", "", "" } };
+        var renewedEarly = calculator.Calculate(data.Projects[0], data).LinearResidualByYear;
+        Assert.Equal([14500000m, 11000000m, 7500000m], renewedEarly[3..]);
+    }
+
+    [Fact]
+    public void IrrIsFoundAboveTheFirstBoundWhenOnlyARateOfTenBringsNpvAboveZero()
+    {
+        // 100 now and 300 paid a year later break even at 200 %.
+        Assert.InRange(new IrrCalculator().Calculate([100m, -300m])!.Value, 199.99m, 200.01m);
     }
 }

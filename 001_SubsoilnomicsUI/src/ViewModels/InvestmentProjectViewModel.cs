@@ -153,8 +153,9 @@ public partial class InvestmentProjectViewModel : ViewModelBase
         for (int idx = 0; idx < _project.LinearAssets.Count; idx++)
         {
             // Investment program rows follow LinearAssets by index, not by name, so a row's values
-            // come from the same position in the stored array. A name with no matching asset still
-            // gets a row here, though it is left out of SelectedLinearAssets.
+            // come from the same position in the stored array. A name with no matching asset is
+            // left out of SelectedLinearAssets, so it gets no row either and the rows stay in step.
+            if (!SelectedLinearAssets.Any(a => a.Name == _project.LinearAssets[idx])) continue;
             var row = new InvestmentProgramRow { AssetName = _project.LinearAssets[idx] ?? "" };
             for (int i = 0; i < horizon; i++)
             {

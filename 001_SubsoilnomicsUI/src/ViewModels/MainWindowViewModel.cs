@@ -333,8 +333,9 @@ public partial class MainWindowViewModel : ViewModelBase
             }
             
             // The loaded object replaces the current data as a whole, which triggers a tree
-            // rebuild.
+            // rebuild; the previous document's result no longer applies and cannot be exported.
             GeneralData = loaded;
+            LastCalculationResult = null;
         }
         catch (Exception ex)
         {

@@ -36,7 +36,7 @@ namespace Subsoilnomics.UI.ViewModels
         }
 
         [RelayCommand]
-        private void AddPrice() => Prices.Add(new MarketPriceRow(new MarketPrice()));
+        private void AddPrice() => Prices.Add(new MarketPriceRow(new MarketPrice()) { PriceStr = "" });
 
         [RelayCommand]
         private void RemovePrice(MarketPriceRow? row)
@@ -89,9 +89,9 @@ namespace Subsoilnomics.UI.ViewModels
         public MarketPriceRow(MarketPrice model)
         {
             _model = model;
-            // A zero or negative price shows as an empty field, so a saved zero cannot be saved
-            // again, since the price is required.
-            _priceStr = model.Price > 0 ? model.Price.ToString() : "";
+            // A negative price shows as an empty field; a saved zero shows as "0" and can be saved
+            // again.
+            _priceStr = model.Price >= 0 ? model.Price.ToString() : "";
             _sourceName = model.SourceName ?? "";
             _sourceLink = model.SourceLink ?? "";
         }

@@ -122,9 +122,8 @@ namespace Subsoilnomics.UI.ViewModels
             _model = model;
             _name = model.Name ?? "";
             _gostOrTuName = model.GostOrTuName ?? "";
-            // Shown with at most two decimals, e.g. 12.345 as "12.35", so saving without editing
-            // stores the rounded value.
-            _planPriceStr = _model.PlanPrice.HasValue ? _model.PlanPrice.Value.ToString("0.##") : "";
+            // Shown with every stored decimal, so saving without editing keeps the value.
+            _planPriceStr = _model.PlanPrice.HasValue ? _model.PlanPrice.Value.ToString() : "";
         }
 
         [ObservableProperty] private string _name = "";

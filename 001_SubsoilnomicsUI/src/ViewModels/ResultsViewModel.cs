@@ -103,9 +103,9 @@ namespace Subsoilnomics.UI.ViewModels
             AddRow("8", "Срок обеспеченности предприятия запасами", "лет", p => f(p.LifeOfMine));
             AddRow("9", "Горизонт расчета", "лет", p => p.GeneralData.CalculationHorizon.ToString());
             AddRow("10", "Год выхода предприятия на полную производственную мощность", "лет", p => p.YearOfFullCapacity.ToString());
-            // Capacity is divided by the extraction scale although the unit shown is the product
-            // unit.
-            AddRow("11", "Производственная мощность предприятия", volProd, p => f(p.GeneralData.ProductionCapacity / extScale));
+            // Capacity is annual extraction (it is compared with the extraction calendar), so it is
+            // shown in the extraction unit.
+            AddRow("11", "Производственная мощность предприятия", vol, p => f(p.GeneralData.ProductionCapacity / extScale));
             // Read from the instance property, which equals result.GeneralData set in the
             // constructor.
             AddRow("12", "Коэффициент вскрыши", $"{GeneralData.ProductUnscaledUnit}/{GeneralData.ExtractionUnscaledUnit}", p => f(p.GeneralData.StrippingRatio));
@@ -158,7 +158,7 @@ namespace Subsoilnomics.UI.ViewModels
             AddRow("24", "Эксплуатационные затраты, в т.ч.:", m1, p => f(p.TotalIndirectCosts));
             AddRow("", "  - НДПИ", m1, p => f(p.TotalMineralExtractionTax));
             AddRow("25", "Полные затраты", m1, p => f(p.TotalFullCosts));
-            AddRow("26", "Полная себестоимость товарной продукции", $"{tMRub1}/{tVol}", p => f(p.UnitFullCost));
+            AddRow("26", "Полная себестоимость товарной продукции", $"{tMRub1}/{tRub}", p => f(p.UnitFullCost));
             AddRow("27", "Балансовая прибыль", m1, p => f(p.GrossProfit));
             AddRow("28", "Налог на прибыль", m1, p => f(p.IncomeTax));
             AddRow("29", "Чистая прибыль", m1, p => f(p.NetProfit));

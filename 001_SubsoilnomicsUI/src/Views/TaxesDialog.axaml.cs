@@ -30,12 +30,12 @@ public partial class TaxesDialog : Window
 
     private void TaxTypeComboBox_SelectionChanged(object? sender, SelectionChangedEventArgs e)
     {
-        // SelectionChanged also fires while the grid binds each row's combo box, before Loaded;
-        // skipping those keeps existing rows from having their values overwritten by type
-        // defaults.
+        // SelectionChanged also fires while the grid binds each row's combo box, before Loaded,
+        // and when scrolling hands a recycled combo box to another tax; only a pick in an open or
+        // focused combo box applies type defaults, so existing rows keep their values.
         if (_isInitializing) return;
 
-        if (sender is ComboBox cb &&
+        if (sender is ComboBox cb && (cb.IsDropDownOpen || cb.IsKeyboardFocusWithin) &&
             cb.DataContext is TaxRow tax &&
             cb.SelectedItem is TaxTypeDescriptor desc &&
             DataContext is TaxesViewModel vm)

@@ -176,8 +176,8 @@ public class XlsxExporter
 
     private static string SanitizeSheetName(string name)
     {
-        // Replace all characters that are invalid in file names
-        var invalidChars = Path.GetInvalidFileNameChars();
+        // Replace all characters that are invalid in file names or in Excel sheet names
+        var invalidChars = Path.GetInvalidFileNameChars().Concat(@":\/?*[]").ToArray();
         // Replacement is one character for one, so the length is unchanged and truncation can work
         // on the result.
         char[] chars = new char[name.Length];
@@ -191,8 +191,9 @@ public class XlsxExporter
     private static string TruncateSheetName(string name)
     {
         var sanitized = SanitizeSheetName(name);
-        // Excel allows at most 31 characters in a sheet name; the cut is made after sanitizing, so
-        // a long project name can lose the suffix.
-        return sanitized.Length > 31 ? sanitized[..31] : sanitized;
+        // Excel allows at most 31 characters in a sheet name; the cut is made after sanitizing and
+        // from the project name before the last '_', so every sheet keeps its own suffix.
+        var suffix = sanitized[sanitized.LastIndexOf('_')..];
+        return sanitized.Length > 31 ? sanitized[..(31 - suffix.Length)] + suffix : sanitized;
     }
 }

@@ -413,7 +413,7 @@ public class FullCostsCalculator
 		{
 			Number = "19",
 			Name = "Полная себестоимость",
-			Unit = data.CostUnscaledUnit + "/" + data.ExtractionUnscaledUnit,
+			Unit = data.CostUnscaledUnit + "/" + data.ProductUnscaledUnit,
 			YearValues = Enumerable.Repeat(fullCostPerUnit, horizon + 1).ToArray(),
 			Total = 0
 		});

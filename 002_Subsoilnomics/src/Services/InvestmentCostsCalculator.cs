@@ -64,7 +64,8 @@ public class InvestmentCostsCalculator
                 // Depreciation is taken from the latest reinvested cost while one exists,
                 // otherwise from the original cost. Example: an initial cost of 100 with a useful
                 // life of 5 gives 20 a year.
-                decimal baseAmortCost = InvestResiduals[a][y - 1] > 0 ? InvestResiduals[a][y - 1] : originalCost;
+                decimal lastInvested = InvestResiduals[a].Take(y).LastOrDefault(v => v > 0);
+                decimal baseAmortCost = lastInvested > 0 ? lastInvested : originalCost;
                 AddAmortRaw[a][y] = la.UsefulLife > 0 ? baseAmortCost / la.UsefulLife : 0;
 
                 Curr[a][y] = Curr[a][y - 1] - AddAmortRaw[a][y];

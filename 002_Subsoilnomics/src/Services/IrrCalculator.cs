@@ -56,7 +56,8 @@ public class IrrCalculator
         else if (npvMin < 0 && npvMax < 0)
         {
             // Only the upper end is moved to 10.0 here, so minBound keeps -0.9999.
-            npvMax = CalculateNpvDouble(cf, 10.0);
+            maxBound = 10.0;
+            npvMax = CalculateNpvDouble(cf, maxBound);
             if (npvMin < 0 && npvMax < 0)
                 return null; // Затраты выше доходов гарантированно, IRR не существует
         }

@@ -107,7 +107,7 @@ namespace Subsoilnomics.Services
                 sorted.Select(s => (decimal)s.R.YearOfFullCapacity).ToList()));
 
             // 11. Производственная мощность
-            rows.Add(CreateRow("11", "Производственная мощность предприятия", generalData.ProductUnit,
+            rows.Add(CreateRow("11", "Производственная мощность предприятия", generalData.ExtractionUnit,
                 sorted.Select(s => generalData.ProductionCapacity / extScale).ToList()));
 
             // 12. Коэффициент вскрыши
@@ -223,7 +223,7 @@ namespace Subsoilnomics.Services
 
             // 26. Полная себестоимость
             rows.Add(CreateRow("26", "Полная себестоимость товарной продукции",
-                $"{generalData.CostUnscaledUnit}/{generalData.ExtractionUnscaledUnit}",
+                $"{generalData.CostUnscaledUnit}/{generalData.ProductUnscaledUnit}",
                 sorted.Select(s => s.R.UnitFullCost).ToList()));
 
             // 27. Балансовая прибыль

@@ -1,4 +1,7 @@
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.LogicalTree;
+using Avalonia.VisualTree;
 using Avalonia.Threading;
 using Subsoilnomics.Models.Input;
 using Subsoilnomics.UI.ViewModels;
@@ -103,6 +106,31 @@ public class DialogTests
         Assert.DoesNotContain(taxes, t => t.TypeId == TaxTypeRegistry.VAT);
         var saved = taxes[^1];
         Assert.Equal((TaxTypeRegistry.WATER, 1500m, 20m, 80m), (saved.TypeId, saved.Value, saved.FederalBudgetPercent, saved.RegionalBudgetPercent));
+    }
+
+    [AvaloniaFact]
+    public void ScrollingALongTaxListKeepsEveryTaxsValues()
+    {
+        var (window, vm) = StartWithDocument();
+        for (int i = 1; i <= 40; i++)
+            vm.GeneralData.Taxes.Add(new Tax { TypeId = TaxTypeRegistry.VAT, Name = $"НДС {i}", Value = i, FederalBudgetPercent = 100 });
+        vm.EditTaxesCommand.Execute(null);
+        var dialog = OwnedDialog<TaxesDialog>(window);
+        var edit = (TaxesViewModel)dialog.DataContext!;
+        var grid = dialog.GetLogicalDescendants().OfType<DataGrid>().Single();
+
+        grid.ScrollIntoView(edit.Taxes[^1], null);
+        Dispatcher.UIThread.RunJobs();
+        grid.ScrollIntoView(edit.Taxes[0], null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal(Enumerable.Range(1, 40).Select(i => $"НДС {i}"), edit.Taxes.Skip(8).Select(t => t.Name));
+        Assert.Equal(Enumerable.Range(1, 40).Select(i => i.ToString()), edit.Taxes.Skip(8).Select(t => t.ValueStr));
+
+        // A type the user picks still brings its defaults.
+        var combo = grid.GetVisualDescendants().OfType<ComboBox>().First(c => c.DataContext == edit.Taxes[0]);
+        combo.Focus();
+        combo.SelectedItem = TaxTypeRegistry.GetById(TaxTypeRegistry.WATER);
+        Assert.Equal(("Плата за водный источник", "20"), (edit.Taxes[0].Name, edit.Taxes[0].FederalBudgetPercentStr));
     }
 
     [AvaloniaFact]

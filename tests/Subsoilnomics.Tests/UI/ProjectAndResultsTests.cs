@@ -14,10 +14,11 @@ namespace Subsoilnomics.Tests.UI;
 
 public class ProjectAndResultsTests
 {
-    private static (MainWindow window, MainWindowViewModel vm, InvestmentProjectDialog dialog, InvestmentProjectViewModel edit) EditProject()
+    private static (MainWindow window, MainWindowViewModel vm, InvestmentProjectDialog dialog, InvestmentProjectViewModel edit) EditProject(Action<GeneralData>? prepare = null)
     {
         var (window, vm) = StartMainWindow();
         vm.GeneralData = CalculationTests.LoadDocument();
+        prepare?.Invoke(vm.GeneralData);
         vm.GeneralData.AllAssets.Add(new LinearDepreciationAsset { Name = "Экскаватор", Quantity = 1, InitialCost = 9000000, UsefulLife = 5 });
         vm.SelectedNode = vm.TreeNodes[0].Children[4].Children[0];
         vm.EditProjectCommand.Execute(vm.GeneralData.Projects[0]);
@@ -58,6 +59,24 @@ public class ProjectAndResultsTests
     }
 
     [AvaloniaFact]
+    public void AStoredAssetMissingFromTheAssetListTakesItsProgramRowWithIt()
+    {
+        var (_, vm, _, edit) = EditProject(data =>
+        {
+            data.Projects[0].LinearAssets.Insert(0, "Списанный");
+            data.Projects[0].InvestmentProgram = new[,] { { "", "", "Списанный", "", "" }, { "", "", "", "Экскаватор", "" } };
+        });
+
+        edit.SaveCommand.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+
+        var project = vm.GeneralData.Projects[0];
+        Assert.Equal(["Самосвал"], project.LinearAssets);
+        Assert.Equal("Экскаватор", project.InvestmentProgram[0, 3]);
+        Assert.Equal(1, project.InvestmentProgram.GetLength(0));
+    }
+
+    [AvaloniaFact]
     public void ProjectSaveRefusesAnEmptyNameAndABadNumberAndCancelChangesNothing()
     {
         var (_, vm, dialog, edit) = EditProject();
@@ -86,6 +105,7 @@ public class ProjectAndResultsTests
         weak.Name = "ИП слабый";
         weak.DirectCosts = 15000;
         data.Projects.Insert(0, weak);
+        data.ExtractionUnit = "тыс. м³";
         return new CalculationService(new UiInputDataProvider(data)).Calculate();
     }
 
@@ -100,6 +120,8 @@ public class ProjectAndResultsTests
         Assert.Equal(["ИП 1", "ИП слабый"], results.TeepTable[0].Values);
         Assert.Equal(["Эффективен", "Менее эффективен"], results.TeepTable[1].Values);
         Assert.Equal(["ИП слабый", "ИП 1"], results.Projects.Select(p => p.ProjectName));
+        // Capacity is annual extraction and carries the extraction unit.
+        Assert.Equal("тыс. м³", results.TeepTable.Single(r => r.IndicatorName == "Производственная мощность предприятия").Unit);
         var project = results.Projects[1];
         Assert.Equal("Эффективен", project.Evaluation);
         Assert.NotNull(project.AccumulatedNpvChart);

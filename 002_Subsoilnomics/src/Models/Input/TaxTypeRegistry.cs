@@ -159,11 +159,11 @@ namespace Subsoilnomics.Models.Input
         };
 
         /// <summary>
-        /// Creates a new collection, but it holds the same TaxInterval instances as the static
-        /// list, so editing a band in one tax changes the shared defaults and every other copy.
+        /// Creates a new collection of copies, so editing a band in one tax leaves the shared
+        /// defaults and every other tax's bands as they are.
         /// </summary>
         public static ObservableCollection<TaxInterval> GetDefaultTransportIntervals()
-            => new(DefaultTransportIntervals);
+            => new(DefaultTransportIntervals.Select(i => new TaxInterval { TaxObjectType = i.TaxObjectType, MinValue = i.MinValue, MaxValue = i.MaxValue, Rate = i.Rate }));
 
         /// <summary>Известный тип по полю <see cref="Models.Input.Tax.TypeId"/>.</summary>
         public static bool IsKnownType(string? typeId)
