@@ -637,7 +637,7 @@ namespace Subsoilnomics.Export
 
             // Capacity is divided by ExtractionScale to show it in the display unit. A scale of 0
             // or less falls back to 1, which also avoids dividing by zero.
-            decimal mf = data.ExtractionScale > 0 ? data.ExtractionScale : 1m;
+            decimal extractionScale = data.ExtractionScale > 0 ? data.ExtractionScale : 1m;
 
             foreach (var point in result.Points)
             {
@@ -645,7 +645,7 @@ namespace Subsoilnomics.Export
                 // example, 20 shows as "-20%", and 0 shows as "0%" rather than "-0%".
                 string percTxt = point.CapacityReductionPercent == 0 ? "0%" : $"-{System.Math.Round(point.CapacityReductionPercent, 2)}%";
                 ws.Cell(rowIdx, 1).Value = percTxt;
-                WriteCellValueAlways(ws.Cell(rowIdx, 2), point.ProductionCapacity / mf, data);
+                WriteCellValueAlways(ws.Cell(rowIdx, 2), point.ProductionCapacity / extractionScale, data);
                 WriteCellValueAlways(ws.Cell(rowIdx, 3), point.Npv, data);
                 rowIdx++;
             }

@@ -178,7 +178,7 @@ public class CalculationService
         result.NetProfit = fc.Rows.FirstOrDefault(r => r.Number == "23")?.Total ?? 0;
         result.TotalBudgetEfficiency = result.BudgetEfficiency?.GrandTotal ?? 0;
         result.YearOfFullCapacity = GetYearOfFullCapacity(p, d);
-        result.LifeOfMine = (decimal)d.CalculationHorizon;
+        result.LifeOfMine = d.CalculationHorizon;
 
         // Товарная структура
         result.ProductYields = new List<decimal>();

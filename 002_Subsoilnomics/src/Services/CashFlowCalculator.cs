@@ -183,10 +183,10 @@ public class CashFlowCalculator
             var len = wc.GetLength(1);
             for (int y = 1; y <= horizon; y++)
             {
-                var prev = y - 1 < len ? wc[0, y - 1] : 0m;
-                var curr = y - 1 < len ? wc[1, y - 1] : 0m;
-                capitalGrowth[y] = Math.Round(prev / scale, decimals);
-                capitalReturn[y] = Math.Round(curr / scale, decimals);
+                var growth = y - 1 < len ? wc[0, y - 1] : 0m;
+                var returned = y - 1 < len ? wc[1, y - 1] : 0m;
+                capitalGrowth[y] = Math.Round(growth / scale, decimals);
+                capitalReturn[y] = Math.Round(returned / scale, decimals);
             }
         }
 

@@ -203,7 +203,7 @@ public class FullCostsCalculator
 		// This is the unscaled direct cost per unscaled product unit over the whole project, with
 		// depreciation included. For example, costs 900 plus depreciation 100 over 10 scaled units
 		// at ProductScale 100 gives 1000/1000 = 1. Zero total product gives 0.
-		decimal oneTon = totalProduct > 0 ? (project.DirectCosts + totalDepreciation) / (totalProduct * data.ProductScale) : 0;
+		decimal directCostPerUnit = totalProduct > 0 ? (project.DirectCosts + totalDepreciation) / (totalProduct * data.ProductScale) : 0;
 
 		rows.Add(new FullCostsRow
 		{
@@ -213,21 +213,21 @@ public class FullCostsCalculator
 		rows.Add(new FullCostsRow
 		{
 			Number = "6", Name = "Себестоимость по прямым затратам", Unit = data.CostUnscaledUnit + "/" + data.ProductUnscaledUnit,
-			YearValues = Enumerable.Repeat(Math.Round(oneTon, data.DecimalPlaces), horizon + 1).ToArray(), Total = 0
+			YearValues = Enumerable.Repeat(Math.Round(directCostPerUnit, data.DecimalPlaces), horizon + 1).ToArray(), Total = 0
 		});
 
-		var calcBalance = new decimal[horizon + 1];
+		var directCosts = new decimal[horizon + 1];
 		for (int t = 0; t <= horizon; t++)
 		{
 			// Direct costs per year are the single unit cost times that year's physical output,
 			// expressed in cost units. They therefore follow output, not the depreciation or
 			// payroll schedules.
-			calcBalance[t] = Math.Round(oneTon * productYearValues[t] * data.ProductScale / data.CostScale, data.DecimalPlaces);
+			directCosts[t] = Math.Round(directCostPerUnit * productYearValues[t] * data.ProductScale / data.CostScale, data.DecimalPlaces);
 		}
 
 		rows.Add(new FullCostsRow
 		{
-			Number = "7", Name = "Прямые затраты", Unit = data.CostUnit, YearValues = calcBalance, Total = calcBalance.Sum()
+			Number = "7", Name = "Прямые затраты", Unit = data.CostUnit, YearValues = directCosts, Total = directCosts.Sum()
 		});
 
 		// Амортизация добавляется в состав прямых затрат (строка 7.1)
@@ -258,7 +258,7 @@ public class FullCostsCalculator
 		for (int t = 0; t <= horizon; t++)
 		{
 			// Margin uses only direct costs. Operating taxes are subtracted later in full costs.
-			margProfit[t] = totalRevenue[t] - calcBalance[t];
+			margProfit[t] = totalRevenue[t] - directCosts[t];
 		}
 
 		rows.Add(new FullCostsRow
@@ -286,10 +286,10 @@ public class FullCostsCalculator
 
 		var transportTax = data.Taxes.FirstOrDefault(t => t.TypeId == "TRANSPORT" || t.Name.Contains("Транспортный", StringComparison.OrdinalIgnoreCase));
 		// Fixed annual amounts repeat unchanged in every column, including year zero.
-		var transponder = Enumerable.Repeat(Math.Round(GetFixed(data, "Транспортный налог") / data.CostScale, data.DecimalPlaces), horizon + 1).ToArray();
+		var transport = Enumerable.Repeat(Math.Round(GetFixed(data, "Транспортный налог") / data.CostScale, data.DecimalPlaces), horizon + 1).ToArray();
 		rows.Add(new FullCostsRow
 		{
-			Number = "10", Name = "Транспортный налог", Unit = data.CostUnit, YearValues = transponder, Total = Math.Round(transponder.Sum(), data.DecimalPlaces),
+			Number = "10", Name = "Транспортный налог", Unit = data.CostUnit, YearValues = transport, Total = Math.Round(transport.Sum(), data.DecimalPlaces),
 			TaxTypeId = transportTax?.TypeId
 		});
 
@@ -371,19 +371,19 @@ public class FullCostsCalculator
 			TaxTypeId = opoTax?.TypeId
 		});
 
-		var opsForMarketCosts = new decimal[horizon + 1];
+		var operatingCosts = new decimal[horizon + 1];
 		for (int t = 0; t <= horizon; t++)
 		{
 			// This sums the operating rows 9–16 per year, and the result is rounded once more
 			// after adding already-rounded parts.
-			opsForMarketCosts[t] = Math.Round(
-				ndpi[t] + transponder[t] + property[t] + eco[t] + land[t] + landRent[t] + water[t] + opo[t],
+			operatingCosts[t] = Math.Round(
+				ndpi[t] + transport[t] + property[t] + eco[t] + land[t] + landRent[t] + water[t] + opo[t],
 				data.DecimalPlaces);
 		}
 
 		rows.Add(new FullCostsRow
 		{
-			Number = "17", Name = "Эксплуатационные затраты", Unit = data.CostUnit, YearValues = opsForMarketCosts, Total = Math.Round(opsForMarketCosts.Sum(), data.DecimalPlaces)
+			Number = "17", Name = "Эксплуатационные затраты", Unit = data.CostUnit, YearValues = operatingCosts, Total = Math.Round(operatingCosts.Sum(), data.DecimalPlaces)
 		});
 
 		var fullCosts = new decimal[horizon + 1];
@@ -391,7 +391,7 @@ public class FullCostsCalculator
 		{
 			// Full costs are direct costs, which include depreciation and payroll charges, plus
 			// operating costs.
-			fullCosts[t] = Math.Round(calcBalance[t] + opsForMarketCosts[t], data.DecimalPlaces);
+			fullCosts[t] = Math.Round(directCosts[t] + operatingCosts[t], data.DecimalPlaces);
 		}
 
 		rows.Add(new FullCostsRow
@@ -446,7 +446,7 @@ public class FullCostsCalculator
 		{
 			// State income adds payroll charges, all operating taxes except OPO insurance, and
 			// profit tax.
-			stateIncome[t] = Math.Round(ndfl[t] + insurance[t] + insuranceExtra[t] + ndpi[t] + transponder[t] + property[t] +
+			stateIncome[t] = Math.Round(ndfl[t] + insurance[t] + insuranceExtra[t] + ndpi[t] + transport[t] + property[t] +
 			                            eco[t] + land[t] + landRent[t] + water[t] + incomeTax[t], data.DecimalPlaces);
 		}
 

@@ -23,10 +23,10 @@ public class InvestmentCostsCalculator
 
         // Масштаб стоимости: выводимое значение = сумма / CostScale
         decimal costScale = generalData.CostScale > 0 ? generalData.CostScale : 1m;
-        decimal extrScale = generalData.ExtractionScale > 0 ? generalData.ExtractionScale : 1m;
+        decimal extractionScale = generalData.ExtractionScale > 0 ? generalData.ExtractionScale : 1m;
         int decimals = generalData.DecimalPlaces;
 
-        // Найти активы в общей базе по именам из dev-данных
+        // Найти активы в общей базе по именам из проекта
         var linearAssets = project.LinearAssets
             .Select(name => (LinearDepreciationAsset)generalData.AllAssets.First(a => a.Name == name))
             .ToList();
@@ -41,18 +41,18 @@ public class InvestmentCostsCalculator
         decimal totalInitialCostRate = rateAssets.Sum(a => a.InitialCost * a.Quantity);
 
         // ===== Расчёт линейно амортизирующих активов =====
-        var Curr = new decimal[linearAssets.Count][];
-        var AddAmortRaw = new decimal[linearAssets.Count][];
-        var InvestResiduals = new decimal[linearAssets.Count][];
+        var linearResidual = new decimal[linearAssets.Count][];
+        var linearDepreciation = new decimal[linearAssets.Count][];
+        var renewals = new decimal[linearAssets.Count][];
 
         for (int a = 0; a < linearAssets.Count; a++)
         {
-            Curr[a] = new decimal[horizon + 1];
-            AddAmortRaw[a] = new decimal[horizon + 1];
-            InvestResiduals[a] = new decimal[horizon + 1];
+            linearResidual[a] = new decimal[horizon + 1];
+            linearDepreciation[a] = new decimal[horizon + 1];
+            renewals[a] = new decimal[horizon + 1];
 
             var la = linearAssets[a];
-            Curr[a][0] = la.ResidualCost * la.Quantity;
+            linearResidual[a][0] = la.ResidualCost * la.Quantity;
         }
 
         for (int y = 1; y <= horizon; y++)
@@ -64,16 +64,16 @@ public class InvestmentCostsCalculator
                 // Depreciation is taken from the latest reinvested cost while one exists,
                 // otherwise from the original cost. Example: an initial cost of 100 with a useful
                 // life of 5 gives 20 a year.
-                decimal lastInvested = InvestResiduals[a].Take(y).LastOrDefault(v => v > 0);
+                decimal lastInvested = renewals[a].Take(y).LastOrDefault(v => v > 0);
                 decimal baseAmortCost = lastInvested > 0 ? lastInvested : originalCost;
-                AddAmortRaw[a][y] = la.UsefulLife > 0 ? baseAmortCost / la.UsefulLife : 0;
+                linearDepreciation[a][y] = la.UsefulLife > 0 ? baseAmortCost / la.UsefulLife : 0;
 
-                Curr[a][y] = Curr[a][y - 1] - AddAmortRaw[a][y];
+                linearResidual[a][y] = linearResidual[a][y - 1] - linearDepreciation[a][y];
 
                 // The asset is renewed once the remaining value would not cover one more year of
                 // depreciation. The amount added becomes both sustaining capital and the new
                 // depreciation base.
-                if (Curr[a][y] <= AddAmortRaw[a][y])
+                if (linearResidual[a][y] <= linearDepreciation[a][y])
                 {
                     bool invested = false;
                     // Rows of the investment program are indexed by asset and columns by year - 1.
@@ -85,7 +85,7 @@ public class InvestmentCostsCalculator
                             var invAsset = generalData.AllAssets.FirstOrDefault(x => x.Name == assetName) as LinearDepreciationAsset;
                             if (invAsset != null)
                             {
-                                InvestResiduals[a][y] = invAsset.InitialCost * invAsset.Quantity;
+                                renewals[a][y] = invAsset.InitialCost * invAsset.Quantity;
                                 invested = true;
                             }
                             else
@@ -101,23 +101,23 @@ public class InvestmentCostsCalculator
                     // With no program entry, the asset is renewed at its own original cost times
                     // quantity.
                     if (!invested)
-                        InvestResiduals[a][y] = originalCost;
+                        renewals[a][y] = originalCost;
                 }
 
-                Curr[a][y] += InvestResiduals[a][y];
+                linearResidual[a][y] += renewals[a][y];
 
-                if (Curr[a][y] < 0)
+                if (linearResidual[a][y] < 0)
                 {
                     // Differences below 0.01 come from decimal division rounding and are set to
                     // zero. Larger negative values are an error only when an investment program
                     // exists; without one, they are kept as they are.
-                    if (Math.Abs(Curr[a][y]) < 0.01m)
+                    if (Math.Abs(linearResidual[a][y]) < 0.01m)
                     {
-                        Curr[a][y] = 0;
+                        linearResidual[a][y] = 0;
                     }
                     else if (project.InvestmentProgram != null)
                     {
-                        throw new InvalidOperationException($"Отрицательная остаточная стоимость у {la.Name} в году {generalData.FirstYear + y}: {Curr[a][y]}. Ошибка в инвестиционной программе.");
+                        throw new InvalidOperationException($"Отрицательная остаточная стоимость у {la.Name} в году {generalData.FirstYear + y}: {linearResidual[a][y]}. Ошибка в инвестиционной программе.");
                     }
                 }
             }
@@ -141,7 +141,7 @@ public class InvestmentCostsCalculator
                 Name = linearAssets[a].Name,
                 UsefulLifeOrVolume = null,
                 BalanceValue = null,
-                YearValues = Curr[a].Select(v => Math.Round(v / costScale, decimals)).ToArray(),
+                YearValues = linearResidual[a].Select(v => Math.Round(v / costScale, decimals)).ToArray(),
                 Total = null
             });
         }
@@ -150,7 +150,7 @@ public class InvestmentCostsCalculator
         for (int y = 0; y <= horizon; y++)
         {
             for (int a = 0; a < linearAssets.Count; a++)
-                s1Total[y] += Curr[a][y];
+                s1Total[y] += linearResidual[a][y];
         }
 
         rows.Add(new InvestmentCostsRow
@@ -176,7 +176,7 @@ public class InvestmentCostsCalculator
         for (int a = 0; a < linearAssets.Count; a++)
         {
             for (int y = 0; y <= horizon; y++)
-                s2Total[y] += InvestResiduals[a][y];
+                s2Total[y] += renewals[a][y];
         }
 
         for (int a = 0; a < linearAssets.Count; a++)
@@ -187,8 +187,8 @@ public class InvestmentCostsCalculator
                 SectionNumber = "2",
                 Name = linearAssets[a].Name,
                 BalanceValue = Math.Round((linearAssets[a].InitialCost * linearAssets[a].Quantity) / costScale, decimals),
-                YearValues = InvestResiduals[a].Select(v => Math.Round(v / costScale, decimals)).ToArray(),
-                Total = Math.Round(InvestResiduals[a].Sum() / costScale, decimals)
+                YearValues = renewals[a].Select(v => Math.Round(v / costScale, decimals)).ToArray(),
+                Total = Math.Round(renewals[a].Sum() / costScale, decimals)
             });
         }
 
@@ -216,10 +216,10 @@ public class InvestmentCostsCalculator
         for (int a = 0; a < linearAssets.Count; a++)
         {
             for (int y = 0; y <= horizon; y++)
-                s3Total[y] += AddAmortRaw[a][y];
+                s3Total[y] += linearDepreciation[a][y];
 
             // Slot 0 of the depreciation row shows one year of straight-line depreciation on the
-            // original cost, whereas AddAmortRaw[a][0] stays 0. Row totals therefore sum only
+            // original cost, whereas linearDepreciation[a][0] stays 0. Row totals therefore sum only
             // years 1..horizon.
             decimal deprYear0 = linearAssets[a].UsefulLife > 0 ? (linearAssets[a].InitialCost * linearAssets[a].Quantity) / linearAssets[a].UsefulLife : 0;
 
@@ -229,8 +229,8 @@ public class InvestmentCostsCalculator
                 SectionNumber = "3",
                 Name = linearAssets[a].Name,
                 UsefulLifeOrVolume = linearAssets[a].UsefulLife.ToString(),
-                YearValues = AddAmortRaw[a].Select((v, idx) => Math.Round((idx == 0 ? deprYear0 : v) / costScale, decimals)).ToArray(),
-                Total = Math.Round(AddAmortRaw[a].Sum() / costScale, decimals)
+                YearValues = linearDepreciation[a].Select((v, idx) => Math.Round((idx == 0 ? deprYear0 : v) / costScale, decimals)).ToArray(),
+                Total = Math.Round(linearDepreciation[a].Sum() / costScale, decimals)
             });
         }
 
@@ -254,7 +254,7 @@ public class InvestmentCostsCalculator
                 : 0;
             // Extraction uses ExtractionScale, not CostScale. The total is summed after rounding,
             // so it can differ from the rounded raw total.
-            s4Values[y] = Math.Round(val / extrScale, decimals);
+            s4Values[y] = Math.Round(val / extractionScale, decimals);
         }
 
         rows.Add(new InvestmentCostsRow
@@ -269,8 +269,8 @@ public class InvestmentCostsCalculator
         });
 
         // ===== 5. Остаточная стоимость (ставка) =====
-        var deprRate6 = rateAssets.Count > 0 ? new decimal[rateAssets.Count][] : Array.Empty<decimal[]>();
-        var deprRate6Raw = new decimal[horizon + 1];
+        var rateDepreciation = rateAssets.Count > 0 ? new decimal[rateAssets.Count][] : Array.Empty<decimal[]>();
+        var rateDepreciationTotal = new decimal[horizon + 1];
         var total5 = new decimal[horizon + 1];
 
         // Sections 5 and 6 are always emitted, as placeholder rows when there are no rate assets,
@@ -285,14 +285,14 @@ public class InvestmentCostsCalculator
                 IsSectionHeader = true
             });
 
-            var Curr5 = new decimal[rateAssets.Count][];
+            var rateResidual = new decimal[rateAssets.Count][];
             for (int a = 0; a < rateAssets.Count; a++)
             {
-                Curr5[a] = new decimal[horizon + 1];
-                deprRate6[a] = new decimal[horizon + 1];
+                rateResidual[a] = new decimal[horizon + 1];
+                rateDepreciation[a] = new decimal[horizon + 1];
 
                 var ra = rateAssets[a];
-                Curr5[a][0] = ra.InitialCost * ra.Quantity;
+                rateResidual[a][0] = ra.InitialCost * ra.Quantity;
 
                 // Units-of-production rate: cost per unit of total extraction. Example: a cost of
                 // 1000 over 500 units gives 2 per unit, so extracting 100 in a year depreciates
@@ -303,8 +303,8 @@ public class InvestmentCostsCalculator
                     decimal extrYear = project.ExtractionCalendar != null && y - 1 < project.ExtractionCalendar.Length
                         ? project.ExtractionCalendar[y - 1]
                         : 0;
-                    deprRate6[a][y] = deprRate * extrYear;
-                    Curr5[a][y] = Curr5[a][y - 1] - deprRate6[a][y];
+                    rateDepreciation[a][y] = deprRate * extrYear;
+                    rateResidual[a][y] = rateResidual[a][y - 1] - rateDepreciation[a][y];
                 }
 
                 rows.Add(new InvestmentCostsRow
@@ -313,7 +313,7 @@ public class InvestmentCostsCalculator
                     SectionNumber = "5",
                     Name = ra.Name,
                     BalanceValue = null,
-                    YearValues = Curr5[a].Select(v => Math.Round(v / costScale, decimals)).ToArray(),
+                    YearValues = rateResidual[a].Select(v => Math.Round(v / costScale, decimals)).ToArray(),
                     Total = null
                 });
             }
@@ -322,7 +322,7 @@ public class InvestmentCostsCalculator
             {
                 for (int y = 0; y <= horizon; y++)
                 {
-                    total5[y] += Curr5[a][y];
+                    total5[y] += rateResidual[a][y];
                 }
             }
 
@@ -348,9 +348,9 @@ public class InvestmentCostsCalculator
             for (int a = 0; a < rateAssets.Count; a++)
             {
                 for (int y = 1; y <= horizon; y++)
-                    deprRate6Raw[y] += deprRate6[a][y];
+                    rateDepreciationTotal[y] += rateDepreciation[a][y];
 
-                decimal assetTotal6 = deprRate6[a].Sum();
+                decimal assetTotal6 = rateDepreciation[a].Sum();
 
                 rows.Add(new InvestmentCostsRow
                 {
@@ -359,7 +359,7 @@ public class InvestmentCostsCalculator
                     Name = rateAssets[a].Name,
                     UsefulLifeOrVolume = totalExtraction.ToString("F2"),
                     BalanceValue = Math.Round((rateAssets[a].InitialCost * rateAssets[a].Quantity) / costScale, decimals),
-                    YearValues = deprRate6[a].Select((v, idx) => idx == 0 ? 0 : Math.Round(v / costScale, decimals)).ToArray(),
+                    YearValues = rateDepreciation[a].Select((v, idx) => idx == 0 ? 0 : Math.Round(v / costScale, decimals)).ToArray(),
                     Total = Math.Round(assetTotal6 / costScale, decimals)
                 });
             }
@@ -371,8 +371,8 @@ public class InvestmentCostsCalculator
                 Name = "ИТОГО",
                 UsefulLifeOrVolume = totalExtraction.ToString("F2"),
                 BalanceValue = Math.Round(totalInitialCostRate / costScale, decimals),
-                YearValues = deprRate6Raw.Select((v, idx) => idx == 0 ? 0 : Math.Round(v / costScale, decimals)).ToArray(),
-                Total = Math.Round(deprRate6Raw.Sum() / costScale, decimals)
+                YearValues = rateDepreciationTotal.Select((v, idx) => idx == 0 ? 0 : Math.Round(v / costScale, decimals)).ToArray(),
+                Total = Math.Round(rateDepreciationTotal.Sum() / costScale, decimals)
             });
         }
         else
@@ -411,7 +411,7 @@ public class InvestmentCostsCalculator
         // Year 0 is left at zero, so the display-only year-0 depreciation from section 3 never
         // enters total depreciation.
         for (int y = 1; y <= horizon; y++)
-            s7Values[y] = s3Total[y] + deprRate6Raw[y];
+            s7Values[y] = s3Total[y] + rateDepreciationTotal[y];
 
         rows.Add(new InvestmentCostsRow
         {

@@ -24,7 +24,7 @@ public static class MathHelpers
             {
                 return 0m;
             }
-            double res = Math.Pow(baseRes, (double)y);
+            double res = Math.Pow(baseRes, y);
             
             if (double.IsInfinity(res) || double.IsNaN(res))
                 return rate >= 0m ? decimal.MaxValue : decimal.MinValue;
@@ -65,7 +65,7 @@ public static class MathHelpers
             {
                 return 0m;
             }
-            double powRes = Math.Pow(baseRes, (double)y);
+            double powRes = Math.Pow(baseRes, y);
 
             if (double.IsInfinity(powRes) || double.IsNaN(powRes))
                 return 0m; // Знаменатель бесконечен -> результат 0

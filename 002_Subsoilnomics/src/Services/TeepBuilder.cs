@@ -96,7 +96,7 @@ namespace Subsoilnomics.Services
 
             // 8. Срок обеспеченности
             rows.Add(CreateRow("8", "Срок обеспеченности предприятия запасами", "лет",
-                sorted.Select(s => (decimal)s.R.LifeOfMine).ToList()));
+                sorted.Select(s => s.R.LifeOfMine).ToList()));
 
             // 9. Горизонт расчета
             rows.Add(CreateRow("9", "Горизонт расчета", "лет",

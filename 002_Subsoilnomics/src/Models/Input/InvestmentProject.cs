@@ -26,12 +26,12 @@ namespace Subsoilnomics.Models.Input
         [ObservableProperty] public partial string Description { get; set; }
 
         /// <summary>
-        /// Основные производственные активы (полная первоначальная стоимость).
+        /// Активы, амортизируемые по ставке (пропорционально добыче), по именам из общего списка.
         /// </summary>
         [ObservableProperty] public partial List<string> ProductionAssets { get; set; }
 
         /// <summary>
-        /// Линейные объекты (автодороги, ВЛ и др., полная первоначальная стоимость).
+        /// Активы с линейной амортизацией, по именам из общего списка.
         /// </summary>
         [ObservableProperty] public partial List<string> LinearAssets { get; set; }
 
@@ -62,20 +62,19 @@ namespace Subsoilnomics.Models.Input
         [ObservableProperty] public partial decimal DirectCosts { get; set; }
 
         /// <summary>
-        /// Удельная норма текущих расходов на персонал, рассчитанная на единицу (1 трудо-час / 1 км лин-да / 1 тонну лин-да) добычи
+        /// Фонд оплаты труда за горизонт расчёта; по годам распределяется пропорционально добыче.
         /// </summary>
         [ObservableProperty] public partial decimal FixedPayroll { get; set; }
 
         /// <summary>
-        /// Целевая шкала оборотного капитала. Первая размерность — показатели (2), 
-        /// вторая — виды продукции(число сопвпадает с числом строк в WorkingCapital[,]. 
-        /// Строка [0] — наименование закупки (нефть, сырьё и т. п.), строка [1] — соразмерные единицы 
-        /// (т, м³, шт. и т. п.). Например, { { "Товар/работа/услуга", "Единица" }, { "Реагент НКТ", "Тон" } };
+        /// Инвестиционная программа. Первая размерность — линейные активы проекта (в порядке LinearAssets),
+        /// вторая — годы горизонта. Ячейка [a, y - 1] — наименование линейного актива из общего списка,
+        /// которым актив a обновляется в году y; пустая строка — обновление по исходной стоимости.
         /// </summary>
         [ObservableProperty] public partial string[,] InvestmentProgram { get; set; }
 
         /// <summary>
-        /// Значения оборотного капитала. Первая размерность — показатели, вторая — виды продукции.
+        /// Значения оборотного капитала. Строка [0] — прирост, строка [1] — возврат; вторая размерность — годы горизонта.
         /// </summary>
         [ObservableProperty] public partial decimal[,] WorkingCapital { get; set; }
 

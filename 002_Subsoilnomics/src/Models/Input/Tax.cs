@@ -11,7 +11,7 @@ namespace Subsoilnomics.Models.Input
     {
         /// <summary>
         /// ID типа налога (например, "VAT").
-        /// Сопоставляется с TaxType enum при выполнении расчётов.
+        /// Сопоставляется с TaxTypeRegistry при выполнении расчётов.
         /// </summary>
         [ObservableProperty]
         private string typeId = string.Empty;

@@ -62,7 +62,7 @@ namespace Subsoilnomics.Models.Input
     }
 
     /// <summary>
-    /// Список известных типов. Id совпадают с <see cref="Subsoilnomics.Models.TaxType"/>.
+    /// Список известных типов. Id совпадают с <see cref="Tax.TypeId"/>.
     /// </summary>
     public static class TaxTypeRegistry
     {
