@@ -116,7 +116,7 @@ namespace Subsoilnomics.UI.ViewModels
             var editDialog = new AssetEditDialog(newAsset, _generalData, isNewAsset: true);
             
             // ShowDialog<bool> возвращает true при сохранении, false при отмене
-            if (await editDialog.ShowDialog<bool>(_ownerWindow) ? true : false)
+            if (await editDialog.ShowDialog<bool>(_ownerWindow))
             {
                 // Добавляем актив в список, как только Save выполнен
                 if (editDialog.ViewModel?.Asset != null)

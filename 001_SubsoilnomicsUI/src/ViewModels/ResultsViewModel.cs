@@ -56,12 +56,12 @@ namespace Subsoilnomics.UI.ViewModels
             var prodScale = result.GeneralData.ProductScale > 0 ? result.GeneralData.ProductScale : 1m;
             var costScale = result.GeneralData.CostScale > 0 ? result.GeneralData.CostScale : 1m;
 
-            string m1 = result.GeneralData.CostUnit;
-            string vol = result.GeneralData.ExtractionUnit;
-            string volProd = result.GeneralData.ProductUnit;
-            string tMRub1 = result.GeneralData.CostUnscaledUnit;
-            string tRub = result.GeneralData.ProductUnscaledUnit;
-            string tVol = result.GeneralData.ExtractionUnscaledUnit;
+            string costUnit = result.GeneralData.CostUnit;
+            string extractionUnit = result.GeneralData.ExtractionUnit;
+            string productUnit = result.GeneralData.ProductUnit;
+            string costUnscaledUnit = result.GeneralData.CostUnscaledUnit;
+            string productUnscaledUnit = result.GeneralData.ProductUnscaledUnit;
+            string extractionUnscaledUnit = result.GeneralData.ExtractionUnscaledUnit;
 
             void AddRow(string number, string indicator, string unit, Func<ProjectResult, string> valueSelector)
             {
@@ -91,26 +91,26 @@ namespace Subsoilnomics.UI.ViewModels
 
             // Rows with a blank number and "%" unit directly below a row give the same quantity as
             // a percentage.
-            AddRow("1", "Балансовые запасы", vol, p => f(p.GeneralData.BalanceReserves / extScale));
-            AddRow("2", "Общекарьерные потери", vol, p => f(p.GeneralData.CommonLosses / extScale));
+            AddRow("1", "Балансовые запасы", extractionUnit, p => f(p.GeneralData.BalanceReserves / extScale));
+            AddRow("2", "Общекарьерные потери", extractionUnit, p => f(p.GeneralData.CommonLosses / extScale));
             AddRow("", "", "%", p => f(p.GeneralData.CommonLossesPercent));
-            AddRow("3", "Погашаемые запасы", vol, p => f(p.GeneralData.RepayableReserves / extScale));
-            AddRow("4", "Эксплуатационные потери", vol, p => f(p.GeneralData.OperationalLosses / extScale));
+            AddRow("3", "Погашаемые запасы", extractionUnit, p => f(p.GeneralData.RepayableReserves / extScale));
+            AddRow("4", "Эксплуатационные потери", extractionUnit, p => f(p.GeneralData.OperationalLosses / extScale));
             AddRow("", "", "%", p => f(p.GeneralData.OperationalLossesPercent));
-            AddRow("5", "Промышленные запасы", vol, p => f(p.GeneralData.IndustrialReserves / extScale));
-            AddRow("6", "Разубоживание", vol, p => f(p.GeneralData.Dilution / extScale));
-            AddRow("7", "Эксплуатационные запасы", vol, p => f(p.GeneralData.OperationalReserves / extScale));
+            AddRow("5", "Промышленные запасы", extractionUnit, p => f(p.GeneralData.IndustrialReserves / extScale));
+            AddRow("6", "Разубоживание", extractionUnit, p => f(p.GeneralData.Dilution / extScale));
+            AddRow("7", "Эксплуатационные запасы", extractionUnit, p => f(p.GeneralData.OperationalReserves / extScale));
             AddRow("8", "Срок обеспеченности предприятия запасами", "лет", p => f(p.LifeOfMine));
             AddRow("9", "Горизонт расчета", "лет", p => p.GeneralData.CalculationHorizon.ToString());
             AddRow("10", "Год выхода предприятия на полную производственную мощность", "лет", p => p.YearOfFullCapacity.ToString());
             // Capacity is annual extraction (it is compared with the extraction calendar), so it is
             // shown in the extraction unit.
-            AddRow("11", "Производственная мощность предприятия", vol, p => f(p.GeneralData.ProductionCapacity / extScale));
+            AddRow("11", "Производственная мощность предприятия", extractionUnit, p => f(p.GeneralData.ProductionCapacity / extScale));
             // Read from the instance property, which equals result.GeneralData set in the
             // constructor.
             AddRow("12", "Коэффициент вскрыши", $"{GeneralData.ProductUnscaledUnit}/{GeneralData.ExtractionUnscaledUnit}", p => f(p.GeneralData.StrippingRatio));
-            AddRow("13", "Горная масса", volProd, p => f(p.GeneralData.MiningMass / extScale));
-            AddRow("14", "Добыча за период оценки инвестиций", vol, p => f(p.TotalExtraction / extScale));
+            AddRow("13", "Горная масса", productUnit, p => f(p.GeneralData.MiningMass / extScale));
+            AddRow("14", "Добыча за период оценки инвестиций", extractionUnit, p => f(p.TotalExtraction / extScale));
             AddRow("15", "Выход товарной продукции", "%", p => f(p.TotalProductYield));
 
             for (int i = 0; i < result.GeneralData.ProductTypes.Count; i++)
@@ -123,13 +123,13 @@ namespace Subsoilnomics.UI.ViewModels
                 AddRow("", $"  - {typeName}", "%", p => i < p.ProductYields.Count ? f(p.ProductYields[i]) : "0");
             }
 
-            AddRow("16", "Выпуск конечной товарной продукции", vol, p => f(p.TotalProductOutput / extScale));
+            AddRow("16", "Выпуск конечной товарной продукции", extractionUnit, p => f(p.TotalProductOutput / extScale));
             for (int i = 0; i < result.GeneralData.ProductTypes.Count; i++)
             {
                 string typeName = result.GeneralData.ProductTypes[i].Name;
                 // Missing entries show "0" rather than failing when a project has fewer products
                 // than GeneralData.ProductTypes.
-                AddRow("", $"  - {typeName}", vol, p => i < p.ProductOutputs.Count ? f(p.ProductOutputs[i] / extScale) : "0");
+                AddRow("", $"  - {typeName}", extractionUnit, p => i < p.ProductOutputs.Count ? f(p.ProductOutputs[i] / extScale) : "0");
             }
 
             // Header row only; the prices per product follow as sub-rows with empty cells here.
@@ -137,38 +137,38 @@ namespace Subsoilnomics.UI.ViewModels
             for (int i = 0; i < result.GeneralData.ProductTypes.Count; i++)
             {
                 string typeName = result.GeneralData.ProductTypes[i].Name;
-                AddRow("", $"  - {typeName}", $"{tMRub1}/{tVol}", p => i < p.ProductPrices.Count ? f(p.ProductPrices[i]) : "0");
+                AddRow("", $"  - {typeName}", $"{costUnscaledUnit}/{extractionUnscaledUnit}", p => i < p.ProductPrices.Count ? f(p.ProductPrices[i]) : "0");
             }
 
-            AddRow("18", "Выручка", m1, p => f(p.TotalRevenue));
+            AddRow("18", "Выручка", costUnit, p => f(p.TotalRevenue));
             for (int i = 0; i < result.GeneralData.ProductTypes.Count; i++)
             {
                 string typeName = result.GeneralData.ProductTypes[i].Name;
-                AddRow("", $"  - {typeName}", m1, p => i < p.RevenueByProduct.Count ? f(p.RevenueByProduct[i]) : "0");
+                AddRow("", $"  - {typeName}", costUnit, p => i < p.RevenueByProduct.Count ? f(p.RevenueByProduct[i]) : "0");
             }
             
-            AddRow("19", "Капитальные затраты", m1, p => f(p.TotalCapitalCosts));
-            AddRow("20", "Инвестиционные затраты", m1, p => f(p.TotalInvestmentCosts));
-            AddRow("21", "Оборотный капитал за горизонт расчёта", m1, p => f(p.TotalWorkingCapital));
+            AddRow("19", "Капитальные затраты", costUnit, p => f(p.TotalCapitalCosts));
+            AddRow("20", "Инвестиционные затраты", costUnit, p => f(p.TotalInvestmentCosts));
+            AddRow("21", "Оборотный капитал за горизонт расчёта", costUnit, p => f(p.TotalWorkingCapital));
             // Divided by prodScale and labelled cost per unscaled product unit.
-            AddRow("22", "Удельные капитальные затраты на 1 ед. годовой добычи", $"{tMRub1}/{tRub}", p => f(p.UnitCapitalCosts / prodScale));
-            AddRow("23", "Прямые затраты, в т.ч.:", m1, p => f(p.TotalDirectCosts));
+            AddRow("22", "Удельные капитальные затраты на 1 ед. годовой добычи", $"{costUnscaledUnit}/{productUnscaledUnit}", p => f(p.UnitCapitalCosts / prodScale));
+            AddRow("23", "Прямые затраты, в т.ч.:", costUnit, p => f(p.TotalDirectCosts));
             // Depreciation is divided by costScale while the other cost rows are shown as stored.
-            AddRow("", "  - амортизация", m1, p => f(p.TotalDepreciation / costScale));
-            AddRow("24", "Эксплуатационные затраты, в т.ч.:", m1, p => f(p.TotalIndirectCosts));
-            AddRow("", "  - НДПИ", m1, p => f(p.TotalMineralExtractionTax));
-            AddRow("25", "Полные затраты", m1, p => f(p.TotalFullCosts));
-            AddRow("26", "Полная себестоимость товарной продукции", $"{tMRub1}/{tRub}", p => f(p.UnitFullCost));
-            AddRow("27", "Балансовая прибыль", m1, p => f(p.GrossProfit));
-            AddRow("28", "Налог на прибыль", m1, p => f(p.IncomeTax));
-            AddRow("29", "Чистая прибыль", m1, p => f(p.NetProfit));
+            AddRow("", "  - амортизация", costUnit, p => f(p.TotalDepreciation / costScale));
+            AddRow("24", "Эксплуатационные затраты, в т.ч.:", costUnit, p => f(p.TotalIndirectCosts));
+            AddRow("", "  - НДПИ", costUnit, p => f(p.TotalMineralExtractionTax));
+            AddRow("25", "Полные затраты", costUnit, p => f(p.TotalFullCosts));
+            AddRow("26", "Полная себестоимость товарной продукции", $"{costUnscaledUnit}/{productUnscaledUnit}", p => f(p.UnitFullCost));
+            AddRow("27", "Балансовая прибыль", costUnit, p => f(p.GrossProfit));
+            AddRow("28", "Налог на прибыль", costUnit, p => f(p.IncomeTax));
+            AddRow("29", "Чистая прибыль", costUnit, p => f(p.NetProfit));
 
             AddRow("30", "Ставка дисконтирования", "%", p => f(p.GeneralData.DiscountRate));
-            AddRow("31", "Чистый дисконтированный доход", m1, p => f(p.EfficiencyIndicators.Npv));
+            AddRow("31", "Чистый дисконтированный доход", costUnit, p => f(p.EfficiencyIndicators.Npv));
             AddRow("32", "Индекс доходности", "доли ед.", p => f(p.EfficiencyIndicators.ProfitabilityIndex));
             AddRow("33", "Срок окупаемости капитальных вложений", "лет", p => f(p.EfficiencyIndicators.DiscountedPaybackPeriod));
             AddRow("34", "Внутренняя норма доходности", "%", p => f(p.EfficiencyIndicators.Irr));
-            AddRow("35", "Бюджетная эффективность", m1, p => f(p.TotalBudgetEfficiency));
+            AddRow("35", "Бюджетная эффективность", costUnit, p => f(p.TotalBudgetEfficiency));
         }
         [RelayCommand]
         private void Close()

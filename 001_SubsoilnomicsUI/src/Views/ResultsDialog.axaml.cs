@@ -367,11 +367,11 @@ public partial class ResultsDialog : Window
                         if (item is InvestmentCostsRow row && row.YearValues.Length > 0)
                         {
                             bool showSection = row.SectionNumber is "1" or "2" or "3" or "5";
-                            bool showRow = row.SectionNumber == "2";
+                            bool showZero = row.SectionNumber == "2";
                             if (showSection)
                             {
                                 var value = row.YearValues[0];
-                                if (value != 0 || showRow)
+                                if (value != 0 || showZero)
                                     textBlock.Text = value.ToString(format);
                             }
                         }
