@@ -33,6 +33,12 @@ public class CalculationTests
         // 400 hp × 85 (the band from 200) × 2 trucks / 1000; 1 000 000 × 1.5 % / 1000.
         Assert.Equal(68m, project.TransportTax!.TotalTax);
         Assert.Equal(15m, project.LandTax!.TotalTax);
+        // Cash-flow row 3 adds the full-costs depreciation (row 7.1) back: row 9 = row 8 + row 3.
+        decimal[] CashRow(string n) => project.CashFlow.Rows.First(r => r.Number == n).YearValues;
+        var depreciation = project.FullCosts.Rows.First(r => r.Number == "7.1").YearValues;
+        Assert.Equal(depreciation, CashRow("3"));
+        Assert.Equal(5904.26m, depreciation[1]);
+        Assert.Equal(CashRow("8").Zip(CashRow("3"), (profit, d) => profit + d), CashRow("9"));
     }
 
     [Fact]

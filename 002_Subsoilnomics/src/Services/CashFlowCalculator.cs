@@ -40,7 +40,7 @@ public class CashFlowCalculator
 
         var revenueRow = GetFull(fullCosts, "5");
         var costsRow = GetFull(fullCosts, "7");
-        var amortizationRow = GetInv(invCosts, "7.1");
+        var amortizationRow = GetFull(fullCosts, "7.1");
         var totalCostsRow = GetFull(fullCosts, "17");
         var ndpiRow = GetFull(fullCosts, "9");
         var profitRow = GetFull(fullCosts, "21");
